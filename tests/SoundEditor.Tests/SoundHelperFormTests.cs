@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using SoundEditor;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SoundEditor.Tests
+{
+    public class SoundHelperFormTests
+    {
+        private static string[] ReadSounds(string asFile)
+        {
+            XmlDocument lpDoc = new XmlDocument();
+            lpDoc.Load(asFile);
+            return lpDoc.SelectNodes("/SoundEntity/Main/Sound").Cast<XmlElement>().Select(e => e.GetAttribute("File")).ToArray();
+        }
+
+        private static string[] ListedSounds(SoundHelperForm apForm)
+        {
+            return (string[])apForm.Invoke(new Func<string[]>(() => apForm.Controls.OfType<ListBox>().First().Items.Cast<string>().ToArray()));
+        }
+
+        // Shows the form on its own thread, as Program.Main runs it, and returns once it is up.
+        private static SoundHelperForm RunForm(Func<SoundHelperForm> apCreate, out Thread apThread)
+        {
+            SoundHelperForm lpForm = null;
+            ManualResetEvent lpShown = new ManualResetEvent(false);
+            apThread = new Thread(() =>
+            {
+                lpForm = apCreate();
+                lpForm.Shown += (s, e) => lpShown.Set();
+                Application.Run(lpForm);
+            });
+            apThread.SetApartmentState(ApartmentState.STA);
+            apThread.Start();
+            Assert.True(lpShown.WaitOne(20000));
+            return lpForm;
+        }
+
+        private static void WaitFor(Func<bool> apCondition)
+        {
+            for (int i = 0; i < 200 && !apCondition(); i++) Thread.Sleep(50);
+            Assert.True(apCondition());
+        }
+
+        private static void ClickSave(SoundHelperForm apForm)
+        {
+            apForm.Invoke(new Action(() => apForm.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick()));
+        }
+
+        [Fact]
+        public void PathAndAppendedSoundsAreSaved()
+        {
+            string lsFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".snt");
+            Thread lpThread;
+            SoundHelperForm lpForm = RunForm(() => new SoundHelperForm(new[] { lsFile }, Path.Combine("voices", "first.ogg")), out lpThread);
+            // Appended from another thread, as the pipe does.
+            lpForm.AppendMainSound(Path.Combine(Path.GetTempPath(), "second.ogg"));
+            WaitFor(() => ListedSounds(lpForm).Length == 2);
+            ClickSave(lpForm);
+            lpForm.Invoke(new Action(lpForm.Close));
+            lpThread.Join();
+
+            Assert.Equal(new[] { "first.ogg", "second.ogg" }, ReadSounds(lsFile));
+            File.Delete(lsFile);
+        }
+
+        [Fact]
+        public void OpenedEntityListsItsSoundsAndSavesBack()
+        {
+            string lsFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".snt");
+            File.WriteAllText(lsFile, "<SoundEntity><Main><Sound File=\"a.ogg\" /><Sound File=\"b.ogg\" /></Main></SoundEntity>");
+            Thread lpThread;
+            SoundHelperForm lpForm = RunForm(() => new SoundHelperForm(new[] { lsFile }, ""), out lpThread);
+            Assert.Equal(new[] { "a.ogg", "b.ogg" }, ListedSounds(lpForm));
+            lpForm.AppendMainSound("c.ogg");
+            WaitFor(() => ListedSounds(lpForm).Length == 3);
+            ClickSave(lpForm);
+            lpForm.Invoke(new Action(lpForm.Close));
+            lpThread.Join();
+
+            Assert.Equal(new[] { "a.ogg", "b.ogg", "c.ogg" }, ReadSounds(lsFile));
+            File.Delete(lsFile);
+        }
+
+        [Fact]
+        public void FileSentThroughPipeReachesRunningCopy()
+        {
+            Type lpProgram = typeof(SoundHelperForm).Assembly.GetType("SoundEditor.Program");
+            BindingFlags lnFlags = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            FieldInfo lpFormField = lpProgram.GetField("mpForm", lnFlags);
+            Thread lpMain = new Thread(() => lpProgram.GetMethod("Main", lnFlags).Invoke(null, new object[] { new[] { "-append", "first.ogg" } }));
+            lpMain.SetApartmentState(ApartmentState.STA);
+            lpMain.Start();
+            WaitFor(() => lpFormField.GetValue(null) is SoundHelperForm && ((SoundHelperForm)lpFormField.GetValue(null)).Visible);
+            SoundHelperForm lpForm = (SoundHelperForm)lpFormField.GetValue(null);
+
+            lpProgram.GetMethod("ClientThread", lnFlags).Invoke(null, new object[] { Path.Combine("sounds", "sent.ogg") });
+            WaitFor(() => ListedSounds(lpForm).Length == 2);
+            Assert.Equal(new[] { "first.ogg", "sent.ogg" }, ListedSounds(lpForm));
+
+            lpForm.Invoke(new Action(lpForm.Close));
+            lpMain.Join();
+            lpProgram.GetMethod("CloseChannel", lnFlags).Invoke(null, null);
+        }
+    }
+}
