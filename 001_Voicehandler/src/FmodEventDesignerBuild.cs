@@ -198,6 +198,89 @@ namespace Voicehandler
         public int storage;
     }
 
+    public struct vorbis_info
+    {
+        public int version;
+        public int channels;
+        public int rate;
+
+        public int bitrate_upper;
+        public int bitrate_nominal;
+        public int bitrate_lower;
+        public int bitrate_window;
+
+        public IntPtr codec_setup;
+    }
+
+    public struct vorbis_dsp_state
+    {
+        public int analysisp;
+        public IntPtr vi;
+
+        public IntPtr pcm;
+        public IntPtr pcmret;
+        public int pcm_storage;
+        public int pcm_current;
+        public int pcm_returned;
+
+        public int preextrapolate;
+        public int eofflag;
+
+        public int lW;
+        public int W;
+        public int nW;
+        public int centerW;
+
+        public long granulepos;
+        public long sequence;
+
+        public long glue_bits;
+        public long time_bits;
+        public long floor_bits;
+        public long res_bits;
+
+        public IntPtr backend_state;
+    }
+
+    public struct vorbis_block
+    {
+        public IntPtr pcm;       /* this is a pointer into local storage */
+        public oggpack_buffer opb;
+
+        public int lW;
+        public int W;
+        public int nW;
+        public int pcmend;
+        public int mode;
+
+        public int eofflag;
+        public long granulepos;
+        public long sequence;
+        public IntPtr vd; /* For read-only access of configuration */
+
+        public IntPtr localstore;
+        public int localtop;
+        public int localalloc;
+        public int totaluse;
+        public IntPtr reap;
+
+        /* bitmetrics for the frame */
+        public int glue_bits;
+        public int time_bits;
+        public int floor_bits;
+        public int res_bits;
+
+        public IntPtr @internal;
+    }
+
+    public struct vorbis_comment
+    {
+        public IntPtr user_comments;
+        public IntPtr comment_lengths;
+        public int comments;
+        public IntPtr vendor;
+    }
+
     /// <summary>
     /// The signature is taken as it stands; pcm is passed by reference as a native pointer.
     /// </summary>

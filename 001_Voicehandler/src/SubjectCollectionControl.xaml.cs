@@ -7,16 +7,13 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using QDialogFW;
 
 using System.Xml;
 
-using Voicemeeter;
 
 using System.Threading;
 using System.Globalization;
 
-using QVoicerFW.DataStructure;
 
 namespace Voicehandler {
 	/// <summary>
