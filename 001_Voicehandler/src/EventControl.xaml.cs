@@ -446,16 +446,16 @@ namespace Voicehandler
         }
 
         /// <summary>
-        /// Removes this row only when it sits directly in a Grid owned by an
-        /// EventCollectionControl. Anywhere else the click does nothing.
+        /// Removes this row when it sits in a Grid inside an EventCollectionControl (the Grid is
+        /// inside that control's ScrollViewer). Anywhere else the click does nothing.
         /// </summary>
         private void mBtnDelete_Click(object sender, RoutedEventArgs e)
         {
             if (this.Parent is Grid)
             {
-                if ((this.Parent as Grid).Parent is EventCollectionControl)
+                if (App.GetFirstParentOfType(this, typeof(EventCollectionControl)) is EventCollectionControl)
                 {
-                    ((this.Parent as Grid).Parent as EventCollectionControl).RemoveEvent(this);
+                    (App.GetFirstParentOfType(this, typeof(EventCollectionControl)) as EventCollectionControl).RemoveEvent(this);
                 }
             }
         }

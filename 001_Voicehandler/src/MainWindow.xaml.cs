@@ -406,6 +406,7 @@ namespace Voicehandler
                     New(2);
 
                     LoadVoice(ApplicationSettings.FileName, false);
+                    LoadEvent(ApplicationSettings.FileName, false);
                     mpLocalVoiceFileWatcher = TrackFileChanges(ApplicationSettings.FileName + ".voice");
                 }
             }
@@ -521,11 +522,43 @@ namespace Voicehandler
         private void Save()
         {
             SaveVoice(true);
+            SaveEvent(true);
         }
 
         private string SaveEvent(bool abWrite)
         {
-            return "";
+            XmlDocument lpXmlDoc = new XmlDocument();
+            XmlElement lpXmlRoot = lpXmlDoc.CreateElement("EventData");
+            lpXmlDoc.AppendChild(lpXmlRoot);
+            GlobalData.SaveEvent(lpXmlRoot, lpXmlDoc);
+
+            XmlElement lpXmlEvents = lpXmlDoc.CreateElement("Events");
+            lpXmlRoot.AppendChild(lpXmlEvents);
+            mSubjectCollection.SaveEvents(lpXmlEvents, lpXmlDoc);
+
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            settings.NewLineOnAttributes = false;
+            settings.IndentChars = " ";
+            settings.NewLineChars = "\r\n";
+            settings.NewLineHandling = NewLineHandling.Replace;
+            settings.Encoding = Encoding.UTF8;
+
+            StringBuilder lpSB = new StringBuilder();
+
+            using (XmlWriter xmlWriter = XmlWriter.Create(lpSB, settings))
+            {
+                lpXmlDoc.Save(xmlWriter);
+            }
+
+            // The .event file sits beside the .voice, under the same name.
+            if (abWrite)
+            {
+                string lsPath = Path.GetDirectoryName(System.Windows.Application.ResourceAssembly.Location) + "\\";
+                using (StreamWriter lpFile = new StreamWriter(lsPath + ApplicationSettings.FileName + ".event", false, Encoding.UTF8))
+                    lpFile.Write(lpSB.ToString());
+            }
+            return lpSB.ToString();
         }
 
         private string SaveVoice(bool abWrite)

@@ -441,7 +441,7 @@ namespace Voicehandler
                 {
                     SubjectControl lpSub = lpGrid.Parent as SubjectControl;
                     string lSubject = lpSub.GetScene() == null ? "<null>" : lpSub.GetScene().msName;
-                    string lTitle = lpSub.GetName();
+                    string lTitle = lpSub.GetSubjectName();
 
                     string lsChar = lpVoice.GetCharacter() == null ? "<null>" : lpVoice.GetCharacter().msName;
 
