@@ -79,14 +79,14 @@ namespace Voicehandler
             pElement.AppendChild(pDimension);
             // For example, 7 columns and 40 rows give "A1:G40".
             pDimension.Attributes.Append(CreateAttribute(pDoc, "ref", "A1:"+sCharacters[mlColumns] + mlRows));
-            XmlElement pSheetViews = pDoc.CreateElement("sheetviews");
+            XmlElement pSheetViews = pDoc.CreateElement("sheetViews");
             pElement.AppendChild(pSheetViews);
-            XmlElement pSheetView = pDoc.CreateElement("sheetview");
+            XmlElement pSheetView = pDoc.CreateElement("sheetView");
             pSheetViews.AppendChild(pSheetView);
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "showGridLines", "0"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "tabSelected", "1"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "workbookViewId", "1"));
-            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPtr");
+            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPr");
             pElement.AppendChild(pSheetFormatPtr);
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultColWidth", "10"));
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultRowHeight", "20"));
@@ -129,7 +129,7 @@ namespace Voicehandler
             int lNext = 0;
             int lEnd = 0;
             // Each pass takes one run of cells from a single row. An empty run skips one cell, so
-            // cells in columns at or beyond the width count are dropped rather than stopping the
+            // cells in columns beyond the width count are dropped rather than stopping the
             // loop.
             do
             {
@@ -270,7 +270,7 @@ namespace Voicehandler
         }
         /// <summary>
         /// Sets alEnd one past the last consecutive cell that shares the row of avCells[alStart]
-        /// and has a column below alMaxColumns. If the first cell fails the column test, alEnd
+        /// and has a column of at most alMaxColumns. If the first cell fails the column test, alEnd
         /// equals alStart. Once alStart reaches the end, both are clamped to Count.
         /// </summary>
         void GetNextRow(List<KeyValuePair<KeyValuePair<int, int>, string>> avCells, ref int alStart, ref int alEnd, int alMaxColumns)
@@ -283,9 +283,9 @@ namespace Voicehandler
             }
             int lnRow = avCells[alStart].Key.Key;
             alEnd = alStart;
-            // Column values of alMaxColumns or more stop the run. Because the bound is exclusive,
-            // with 7 widths the seventh column is never written.
-            while (alEnd < avCells.Count && avCells[alEnd].Key.Key == lnRow && avCells[alEnd].Key.Value < alMaxColumns)
+            // Column values above alMaxColumns stop the run, so with 7 widths columns 1 to 7 are
+            // written.
+            while (alEnd < avCells.Count && avCells[alEnd].Key.Key == lnRow && avCells[alEnd].Key.Value <= alMaxColumns)
             {
                 alEnd++;
             }

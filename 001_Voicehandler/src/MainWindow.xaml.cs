@@ -223,13 +223,13 @@ namespace Voicehandler
 
                 if (MessageBox.Show("The global .event/.voice file has been modifed outside the editor.\nDo you want to reload it?", "Database Handler", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    GlobalData.ClearGlobalData();
-                    if(!string.IsNullOrWhiteSpace(ApplicationSettings.GlobalVoiceFile)) LoadVoice(ApplicationSettings.GlobalVoiceFile, true);
-                    if(!string.IsNullOrWhiteSpace(ApplicationSettings.GlobalEventFile)) LoadEvent(ApplicationSettings.GlobalEventFile, true); 	
-                    // Only the combo box refresh is marshalled here. The clear and the reload
-                    // above run on the watcher's thread.
+                    // Watcher events arrive on a worker thread, and LoadVoice touches the subject
+                    // controls, so the clear and the reload run on the window's thread.
                     mSubjectCollection.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                     {
+                        GlobalData.ClearGlobalData();
+                        if(!string.IsNullOrWhiteSpace(ApplicationSettings.GlobalVoiceFile)) LoadVoice(ApplicationSettings.GlobalVoiceFile, true);
+                        if(!string.IsNullOrWhiteSpace(ApplicationSettings.GlobalEventFile)) LoadEvent(ApplicationSettings.GlobalEventFile, true); 	
                         mSubjectCollection.UpdateComboBoxes(true);
                     }));
                 }
@@ -904,8 +904,8 @@ namespace Voicehandler
         private void MenuItem_ExportFolder(object sender, RoutedEventArgs e)
         {
             bool lbOnlyWip = false;
-            // Answering No sets lbOnlyWip to true. Yes leaves it false.
-            if (MessageBox.Show("Do you want to export non-recorded lines only?", "Lines", MessageBoxButton.YesNo) == MessageBoxResult.No)
+            // Answering Yes exports the non-recorded (WIP) lines only.
+            if (MessageBox.Show("Do you want to export non-recorded lines only?", "Lines", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 lbOnlyWip = true;
 
             System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
@@ -939,7 +939,7 @@ namespace Voicehandler
         private void MenuItem_ExportCharacter(object sender, RoutedEventArgs e)
         {
             bool lbOnlyWip = false;
-            if (MessageBox.Show("Do you want to export non-recorded lines only?", "Lines", MessageBoxButton.YesNo) == MessageBoxResult.No)
+            if (MessageBox.Show("Do you want to export non-recorded lines only?", "Lines", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 lbOnlyWip = true;
 
             System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
@@ -1013,8 +1013,7 @@ namespace Voicehandler
                     {
                         string s = file;
                         string name = Path.GetFileNameWithoutExtension(s).ToLower();
-                        // Names are compared in lower case. GetFileNames is expected to return
-                        // lower-case names, or matching files would be deleted.
+                        // Names are compared in lower case, as GetFileNames returns them.
                         if (!names.Contains(name))
                         {
                             vd.Add(s);

@@ -95,7 +95,8 @@ namespace Voicehandler {
 		}
 
 		public HashSet<String> GetFileNames() {
-			// A HashSet, so a file name shared by several sounds is listed once.
+			// A HashSet, so a file name shared by several sounds is listed once. Names are lower-cased,
+			// as Clean Voice Folder compares them with the lower-cased .ogg names.
 			HashSet<String> lpFilenames = new HashSet<String>();
 
 			foreach (UIElement	eChild in	mVoiceGrid.Children) {
@@ -108,7 +109,7 @@ namespace Voicehandler {
 						int	liLoop,	liMax;
 						liMax	=	spVoice.GetSoundNum(false);
 						for	(liLoop=0; liLoop<liMax; ++liLoop) {
-							lpFilenames.Add(spVoice.GetSound(liLoop).GetFileName());
+							lpFilenames.Add(spVoice.GetSound(liLoop).GetFileName().ToLower());
 						}
 					}
 				}
