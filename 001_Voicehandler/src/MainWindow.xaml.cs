@@ -525,17 +525,9 @@ namespace Voicehandler
             SaveEvent(true);
         }
 
-        private string SaveEvent(bool abWrite)
+        // The text that SaveVoice and SaveEvent write and HasChanges compares.
+        private static string GetXmlText(XmlDocument apDoc)
         {
-            XmlDocument lpXmlDoc = new XmlDocument();
-            XmlElement lpXmlRoot = lpXmlDoc.CreateElement("EventData");
-            lpXmlDoc.AppendChild(lpXmlRoot);
-            GlobalData.SaveEvent(lpXmlRoot, lpXmlDoc);
-
-            XmlElement lpXmlEvents = lpXmlDoc.CreateElement("Events");
-            lpXmlRoot.AppendChild(lpXmlEvents);
-            mSubjectCollection.SaveEvents(lpXmlEvents, lpXmlDoc);
-
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
             settings.NewLineOnAttributes = false;
@@ -548,17 +540,33 @@ namespace Voicehandler
 
             using (XmlWriter xmlWriter = XmlWriter.Create(lpSB, settings))
             {
-                lpXmlDoc.Save(xmlWriter);
+                apDoc.Save(xmlWriter);
             }
+
+            return lpSB.ToString();
+        }
+
+        private string SaveEvent(bool abWrite)
+        {
+            XmlDocument lpXmlDoc = new XmlDocument();
+            XmlElement lpXmlRoot = lpXmlDoc.CreateElement("EventData");
+            lpXmlDoc.AppendChild(lpXmlRoot);
+            GlobalData.SaveEvent(lpXmlRoot, lpXmlDoc);
+
+            XmlElement lpXmlEvents = lpXmlDoc.CreateElement("Events");
+            lpXmlRoot.AppendChild(lpXmlEvents);
+            mSubjectCollection.SaveEvents(lpXmlEvents, lpXmlDoc);
+
+            string lsData = GetXmlText(lpXmlDoc);
 
             // The .event file sits beside the .voice, under the same name.
             if (abWrite)
             {
                 string lsPath = Path.GetDirectoryName(System.Windows.Application.ResourceAssembly.Location) + "\\";
                 using (StreamWriter lpFile = new StreamWriter(lsPath + ApplicationSettings.FileName + ".event", false, Encoding.UTF8))
-                    lpFile.Write(lpSB.ToString());
+                    lpFile.Write(lsData);
             }
-            return lpSB.ToString();
+            return lsData;
         }
 
         private string SaveVoice(bool abWrite)
@@ -577,20 +585,7 @@ namespace Voicehandler
                 MessageBox.Show("Warning: One or more of the Subjects does not have a Character selected");
             }
 
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.Indent = true;
-            settings.NewLineOnAttributes = false;
-            settings.IndentChars = " ";
-            settings.NewLineChars = "\r\n";
-            settings.NewLineHandling = NewLineHandling.Replace;
-            settings.Encoding = Encoding.UTF8;
-
-            StringBuilder lpSB = new StringBuilder();
-
-            using (XmlWriter xmlWriter = XmlWriter.Create(lpSB, settings))
-            {
-                lpXmlDoc.Save(xmlWriter);
-            }
+            string lsData = GetXmlText(lpXmlDoc);
 
             if (abWrite)
             {
@@ -605,12 +600,12 @@ namespace Voicehandler
                 }
                 string lsPath = Path.GetDirectoryName(System.Windows.Application.ResourceAssembly.Location) + "\\";
                 using(StreamWriter lpFile = new StreamWriter(lsPath + ApplicationSettings.FileName + ".voice", false, Encoding.UTF8))
-                    lpFile.Write(lpSB.ToString());
+                    lpFile.Write(lsData);
                 // A new watcher replaces the disposed one. Opening a file and reloading a changed
                 // file also assign this field, and New disposes it before the next file is loaded.
                 mpLocalVoiceFileWatcher = TrackFileChanges(ApplicationSettings.FileName + ".voice");
             }
-            return lpSB.ToString();
+            return lsData;
         }
 
         private string EscapeCharacters(string asSrc)
