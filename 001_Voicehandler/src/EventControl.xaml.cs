@@ -453,9 +453,10 @@ namespace Voicehandler
         {
             if (this.Parent is Grid)
             {
-                if (App.GetFirstParentOfType(this, typeof(EventCollectionControl)) is EventCollectionControl)
+                EventCollectionControl lCollection = App.GetFirstParentOfType(this, typeof(EventCollectionControl)) as EventCollectionControl;
+                if (lCollection != null)
                 {
-                    (App.GetFirstParentOfType(this, typeof(EventCollectionControl)) as EventCollectionControl).RemoveEvent(this);
+                    lCollection.RemoveEvent(this);
                 }
             }
         }

@@ -98,8 +98,9 @@ namespace Voicehandler
 			lElement.Attributes.Append(CreateAttribute(apDoc, "Name", mTxtName.Text));
 			lElement.Attributes.Append(CreateAttribute(apDoc, "SceneId", GetSceneId().ToString()));
 
-			for (int i = 0; i < GetLineNum(); i++)
-				GetLine(i).Save(lElement, apDoc);
+			foreach (UIElement element in mLineGrid.Children)
+				if (element is VoiceControl)
+					(element as VoiceControl).Save(lElement, apDoc);
 		}
 
 		/// <summary>
@@ -190,19 +191,22 @@ namespace Voicehandler
 					mScene.Items.Add(lCbi);
 				}
 			}
-			for (int i = 0; i < GetLineNum(); i++)
-				GetLine(i).UpdateComboBoxes(abSyncData);
+			foreach (UIElement element in mLineGrid.Children)
+				if (element is VoiceControl)
+					(element as VoiceControl).UpdateComboBoxes(abSyncData);
 			mEventCollection.UpdateComboBoxes(abSyncData);
 		}
 
 		public void UpdateView()
 		{
-			for (int i = 0; i < GetLineNum(); i++)
+			foreach (UIElement element in mLineGrid.Children)
 			{
+				if (!(element is VoiceControl))
+					continue;
 				if (ApplicationSettings.ColumnView)
-					GetLine(i).SetupAdvancedView();
+					(element as VoiceControl).SetupAdvancedView();
 				else
-					GetLine(i).SetupSimpleView();
+					(element as VoiceControl).SetupSimpleView();
 			}
 			mEventCollection.UpdateView();
 		}
@@ -220,23 +224,23 @@ namespace Voicehandler
 			if (asCharacter != "")
 			{
 				bool lbFound = false;
-				for (int i = 0; i < GetLineNum(); i++)
-					if (GetLine(i).GetCharacter() != null && GetLine(i).GetCharacter().msName == asCharacter)
+				foreach (UIElement element in mLineGrid.Children)
+					if (element is VoiceControl && (element as VoiceControl).GetCharacter() != null && (element as VoiceControl).GetCharacter().msName == asCharacter)
 						lbFound = true;
 				if (!lbFound)
 					return false;
 			}
-			for (int i = 0; i < GetLineNum(); i++)
-				if (GetLine(i).MeetsDialogCriteria(asFreeSearch, abWipOnly, abRecordOnly))
+			foreach (UIElement element in mLineGrid.Children)
+				if (element is VoiceControl && (element as VoiceControl).MeetsDialogCriteria(asFreeSearch, abWipOnly, abRecordOnly))
 					return true;
 			return !abWipOnly && !abRecordOnly && GetSubjectName().ToLower().Contains(asFreeSearch.ToLower());
 		}
 
 		public void AppendCharacters(List<Character> avCharacters)
 		{
-			for (int i = 0; i < GetLineNum(); i++)
-				if (!avCharacters.Contains(GetLine(i).GetCharacter()))
-					avCharacters.Add(GetLine(i).GetCharacter());
+			foreach (UIElement element in mLineGrid.Children)
+				if (element is VoiceControl && !avCharacters.Contains((element as VoiceControl).GetCharacter()))
+					avCharacters.Add((element as VoiceControl).GetCharacter());
 		}
 
 		public void AppendScenes(List<Scene> avScenes)
@@ -307,9 +311,11 @@ namespace Voicehandler
 		public void mBtnVOTest_Click(object sender, RoutedEventArgs e)
 		{
 			PromptBuilder lpPrompt = new PromptBuilder();
-			for (int i = 0; i < GetLineNum(); i++)
+			foreach (UIElement element in mLineGrid.Children)
 			{
-				VoiceControl lpLine = GetLine(i);
+				VoiceControl lpLine = element as VoiceControl;
+				if (lpLine == null)
+					continue;
 				string lsText = "";
 				for (int j = 0; j < lpLine.GetSoundNum(false); j++)
 					lsText += lpLine.GetSound(j).GetLine();
