@@ -248,12 +248,13 @@ namespace Voicehandler
                 if (MessageBox.Show(path.Substring(6) + "\\" + e.Name + "\n\nThe file has been modifed outside the editor.\nDo you want to reload it?", "Database Handler", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     // Watcher events arrive on a worker thread. The reload is marshalled onto the
-                    // window's dispatcher because New and LoadVoice touch UI controls.
+                    // window's dispatcher because New, LoadVoice and LoadEvent touch UI controls.
                     this.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new System.Windows.Forms.MethodInvoker(() =>
                     {
                         New(2);
 
                         LoadVoice(ApplicationSettings.FileName, false);
+                        LoadEvent(ApplicationSettings.FileName, false);
 
                         mpLocalVoiceFileWatcher = TrackFileChanges(ApplicationSettings.FileName + ".voice");
                     }));

@@ -118,12 +118,12 @@ namespace SoundEditor
                         string s = "";
                         using (StreamReader sr = new StreamReader(namedPipe))
                         {
-                            // Each line received becomes one appended sound. The loop ends when
-                            // the client closes its end, and a new pipe instance is then created
-                            // for the next launch.
+                            // Each line received goes to ReciveSound, which drops blank lines and
+                            // appends the rest as sounds. The loop ends when the client closes its
+                            // end, and a new pipe instance is then created for the next launch.
                             while ((s = sr.ReadLine()) != null)
                             {
-                                mpForm.AppendMainSound(s);
+                                ReciveSound(s);
                             }
                         }
                     }

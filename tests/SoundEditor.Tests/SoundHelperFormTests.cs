@@ -101,7 +101,8 @@ namespace SoundEditor.Tests
             WaitFor(() => lpFormField.GetValue(null) is SoundHelperForm && ((SoundHelperForm)lpFormField.GetValue(null)).Visible);
             SoundHelperForm lpForm = (SoundHelperForm)lpFormField.GetValue(null);
 
-            lpProgram.GetMethod("ClientThread", lnFlags).Invoke(null, new object[] { Path.Combine("sounds", "sent.ogg") });
+            // A blank line before the file is dropped; only the file is listed.
+            lpProgram.GetMethod("ClientThread", lnFlags).Invoke(null, new object[] { "   \n" + Path.Combine("sounds", "sent.ogg") });
             WaitFor(() => ListedSounds(lpForm).Length == 2);
             Assert.Equal(new[] { "first.ogg", "sent.ogg" }, ListedSounds(lpForm));
 
