@@ -31,15 +31,26 @@ namespace SoundEditor.Tests
         {
             SoundHelperForm lpForm = null;
             ManualResetEvent lpShown = new ManualResetEvent(false);
+            Exception lpError = null;
             apThread = new Thread(() =>
             {
-                lpForm = apCreate();
-                lpForm.Shown += (s, e) => lpShown.Set();
-                Application.Run(lpForm);
+                try
+                {
+                    lpForm = apCreate();
+                    lpForm.Shown += (s, e) => lpShown.Set();
+                    Application.Run(lpForm);
+                }
+                catch (Exception ex)
+                {
+                    // A form that cannot open, as with no X display, fails the test with its reason.
+                    lpError = ex;
+                    lpShown.Set();
+                }
             });
             apThread.SetApartmentState(ApartmentState.STA);
             apThread.Start();
             Assert.True(lpShown.WaitOne(20000));
+            Assert.Null(lpError);
             return lpForm;
         }
 
@@ -95,10 +106,16 @@ namespace SoundEditor.Tests
             Type lpProgram = typeof(SoundHelperForm).Assembly.GetType("SoundEditor.Program");
             BindingFlags lnFlags = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
             FieldInfo lpFormField = lpProgram.GetField("mpForm", lnFlags);
-            Thread lpMain = new Thread(() => lpProgram.GetMethod("Main", lnFlags).Invoke(null, new object[] { new[] { "-append", "first.ogg" } }));
+            Exception lpError = null;
+            Thread lpMain = new Thread(() =>
+            {
+                try { lpProgram.GetMethod("Main", lnFlags).Invoke(null, new object[] { new[] { "-append", "first.ogg" } }); }
+                catch (Exception ex) { lpError = ex; }
+            });
             lpMain.SetApartmentState(ApartmentState.STA);
             lpMain.Start();
-            WaitFor(() => lpFormField.GetValue(null) is SoundHelperForm && ((SoundHelperForm)lpFormField.GetValue(null)).Visible);
+            WaitFor(() => lpError != null || lpFormField.GetValue(null) is SoundHelperForm && ((SoundHelperForm)lpFormField.GetValue(null)).Visible);
+            Assert.Null(lpError);
             SoundHelperForm lpForm = (SoundHelperForm)lpFormField.GetValue(null);
 
             // A blank line before the file is dropped; only the file is listed.
