@@ -34,9 +34,8 @@ namespace SoundEditor
                 }
                 else
                 {
-                    // Sends the path to the running copy, then exits without opening a window. Any
-                    // send failure, such as no server within 500 ms, is swallowed, so the path is
-                    // dropped silently.
+                    // Sends the path to the running copy, then exits without opening a window. A
+                    // send failure, such as no server within 500 ms, is shown before the exit.
                     ClientThread(args[1]);//pipeline傳了path過去後關閉程式
                     CloseChannel();
                     Application.Exit();
@@ -150,7 +149,7 @@ namespace SoundEditor
                 using (var client = new NamedPipeClientStream("SoundEntityHelperPipe"))
                 {
                     // The wait is limited to 500 ms, so a busy or missing server makes this launch
-                    // give up.
+                    // give up and say why.
                     client.Connect(500);
                     using (StreamWriter sw = new StreamWriter(client))
                     {
@@ -159,8 +158,9 @@ namespace SoundEditor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
