@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace Voicehandler
@@ -144,9 +143,7 @@ namespace Voicehandler
                 lpSheet.SetValue(llRow, 6, apData.msFilename);
                 lpSheet.SetValue(llRow, 7, asLevel);
             });
-            // Export leaves a placeholder attribute where the SpreadsheetML namespace belongs.
             string lsSheet = lpSheet.Export(new List<float>(mvColumnWidths)).OuterXml;
-            lsSheet = new Regex("namespace=\"namespace\"").Replace(lsSheet, "xmlns=\"" + SpreadsheetNamespace + "\"", 1);
 
             StringBuilder lpStyles = new StringBuilder();
             lpStyles.Append("<styleSheet xmlns=\"" + SpreadsheetNamespace + "\">");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
@@ -69,39 +70,41 @@ namespace Voicehandler
             {
                 return pDoc;
             }
-            XmlElement pElement = pDoc.CreateElement("worksheet");
+            // Every element is in the SpreadsheetML namespace, which the root declares.
+            string sNamespace = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+            XmlElement pElement = pDoc.CreateElement("worksheet", sNamespace);
             pDoc.AppendChild(pElement);
-            pElement.Attributes.Append(CreateAttribute(pDoc, "namespace", "namespace"));
+            pElement.Attributes.Append(CreateAttribute(pDoc, "xmlns", sNamespace));
             // Index 0 is a placeholder so that column n maps to letter n, e.g. column 3 gives "C".
             // Columns beyond 22 would run past the end of this string.
             string sCharacters = "0ABCDEFGHIJKLMNOPQRSTUV";
-            XmlElement pDimension = pDoc.CreateElement("dimension");
+            XmlElement pDimension = pDoc.CreateElement("dimension", sNamespace);
             pElement.AppendChild(pDimension);
             // For example, 7 columns and 40 rows give "A1:G40".
             pDimension.Attributes.Append(CreateAttribute(pDoc, "ref", "A1:"+sCharacters[mlColumns] + mlRows));
-            XmlElement pSheetViews = pDoc.CreateElement("sheetViews");
+            XmlElement pSheetViews = pDoc.CreateElement("sheetViews", sNamespace);
             pElement.AppendChild(pSheetViews);
-            XmlElement pSheetView = pDoc.CreateElement("sheetView");
+            XmlElement pSheetView = pDoc.CreateElement("sheetView", sNamespace);
             pSheetViews.AppendChild(pSheetView);
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "showGridLines", "0"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "tabSelected", "1"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "workbookViewId", "1"));
-            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPr");
+            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPr", sNamespace);
             pElement.AppendChild(pSheetFormatPtr);
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultColWidth", "10"));
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultRowHeight", "20"));
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc,"customHeight","1"));
-            XmlElement pColumns = pDoc.CreateElement("cols");
+            XmlElement pColumns = pDoc.CreateElement("cols", sNamespace);
             pElement.AppendChild(pColumns);
             for(int i = 0;i < avColumnWidth.Count; i++)
             {
-                XmlElement pCol = pDoc.CreateElement("col");
+                XmlElement pCol = pDoc.CreateElement("col", sNamespace);
                 pColumns.AppendChild(pCol);
                 pCol.Attributes.Append(CreateAttribute(pDoc, "min", (i + 1).ToString()));
                 pCol.Attributes.Append(CreateAttribute(pDoc, "max", (i + 1).ToString()));
                 pCol.Attributes.Append(CreateAttribute(pDoc, "style", "1"));
                 pCol.Attributes.Append(CreateAttribute(pDoc, "customWidth", "1"));
-                pCol.Attributes.Append(CreateAttribute(pDoc, "width", avColumnWidth[i].ToString()));
+                pCol.Attributes.Append(CreateAttribute(pDoc, "width", avColumnWidth[i].ToString(CultureInfo.InvariantCulture)));
             }
             // The header is set before the cells are copied so that it is sorted into row 1 like
             // any other row.
@@ -124,7 +127,7 @@ namespace Voicehandler
                 }
                 return aFirstPair.Key.Key.CompareTo(aNextPair.Key.Key);
             });
-            XmlElement pSheetData = pDoc.CreateElement("sheetData");
+            XmlElement pSheetData = pDoc.CreateElement("sheetData", sNamespace);
             pElement.AppendChild(pSheetData);
             int lNext = 0;
             int lEnd = 0;
@@ -140,14 +143,14 @@ namespace Voicehandler
                     continue;
                 }
                 int iRow = pCells[lNext].Key.Key;
-                XmlElement pNextRow = pDoc.CreateElement("row");
+                XmlElement pNextRow = pDoc.CreateElement("row", sNamespace);
                 pSheetData.AppendChild(pNextRow);
                 pNextRow.Attributes.Append(CreateAttribute(pDoc, "r", iRow.ToString()));
                 for (int i = lNext; i < lEnd; i++)
                 {
                     int lnColumn = pCells[i].Key.Value;
 
-                    XmlElement pCell = pDoc.CreateElement("c");
+                    XmlElement pCell = pDoc.CreateElement("c", sNamespace);
                     pNextRow.AppendChild(pCell);
                     pCell.Attributes.Append(CreateAttribute(pDoc, "r", sCharacters[lnColumn]+iRow.ToString()));
                     float lfNextValue;
@@ -155,14 +158,14 @@ namespace Voicehandler
                     // inline string with t="str".
                     if(float.TryParse(pCells[i].Value, out lfNextValue))
                     {
-                        XmlElement pValue = pDoc.CreateElement("v");
+                        XmlElement pValue = pDoc.CreateElement("v", sNamespace);
                         pCell.AppendChild(pValue);
                         pValue.InnerText = pCells[i].Value;
                     }
                     else
                     {
                         pCell.Attributes.Append(CreateAttribute(pDoc, "t", "str"));
-                        XmlElement pValue = pDoc.CreateElement("v");
+                        XmlElement pValue = pDoc.CreateElement("v", sNamespace);
                         pCell.AppendChild(pValue);
                         pValue.InnerText = pCells[i].Value;
                     }
@@ -258,7 +261,7 @@ namespace Voicehandler
                 // Continues from the first cell not taken by this run.
                 lNext = lEnd;
             } while (lNext < pCells.Count);
-            XmlElement pMargins = pDoc.CreateElement("pageMargins");
+            XmlElement pMargins = pDoc.CreateElement("pageMargins", sNamespace);
             pElement.AppendChild(pMargins);
             pMargins.Attributes.Append(CreateAttribute(pDoc, "footer", "0.3"));
             pMargins.Attributes.Append(CreateAttribute(pDoc, "header", "0.3"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -118,18 +119,25 @@ namespace Voicehandler.Tests
                 lpSheet.SetValue(2, i, "a" + i);
                 lpSheet.SetValue(3, i, "b" + i);
             }
-            XmlDocument lpDoc = lpSheet.Export(new List<float> { 1, 2, 3, 4, 5, 6, 7 });
+            // Widths are written as XML numbers whatever the machine's culture.
+            CultureInfo lpCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            XmlDocument lpDoc = lpSheet.Export(new List<float> { 1, 2.5f, 3, 4, 5, 6, 7 });
+            CultureInfo.CurrentCulture = lpCulture;
+            XmlNamespaceManager lpNs = new XmlNamespaceManager(lpDoc.NameTable);
+            lpNs.AddNamespace("s", "http://schemas.openxmlformats.org/spreadsheetml/2006/main");
 
-            Assert.Equal("A1:G3", lpDoc.SelectSingleNode("/worksheet/dimension/@ref").Value);
+            Assert.Equal("A1:G3", lpDoc.SelectSingleNode("/s:worksheet/s:dimension/@ref", lpNs).Value);
             Assert.Equal(new[] { "dimension", "sheetViews", "sheetFormatPr", "cols", "sheetData", "pageMargins" },
                 lpDoc.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n.Name));
-            Assert.Equal(7, lpDoc.SelectNodes("/worksheet/cols/col").Count);
-            Assert.Equal("a7", lpDoc.SelectSingleNode("//c[@r='G2']/v").InnerText);
-            Assert.Equal("LEVEL FOLDER", lpDoc.SelectSingleNode("//c[@r='G1']/v").InnerText);
-            Assert.Equal("12", lpDoc.SelectSingleNode("//c[@r='A2']/@s").Value);
-            Assert.Equal("8", lpDoc.SelectSingleNode("//c[@r='A3']/@s").Value);
-            Assert.Equal("10", lpDoc.SelectSingleNode("//c[@r='C3']/@s").Value);
-            Assert.Equal("str", lpDoc.SelectSingleNode("//c[@r='B2']/@t").Value);
+            Assert.Equal(7, lpDoc.SelectNodes("/s:worksheet/s:cols/s:col", lpNs).Count);
+            Assert.Equal("2.5", lpDoc.SelectSingleNode("//s:col[@min='2']/@width", lpNs).Value);
+            Assert.Equal("a7", lpDoc.SelectSingleNode("//s:c[@r='G2']/s:v", lpNs).InnerText);
+            Assert.Equal("LEVEL FOLDER", lpDoc.SelectSingleNode("//s:c[@r='G1']/s:v", lpNs).InnerText);
+            Assert.Equal("12", lpDoc.SelectSingleNode("//s:c[@r='A2']/@s", lpNs).Value);
+            Assert.Equal("8", lpDoc.SelectSingleNode("//s:c[@r='A3']/@s", lpNs).Value);
+            Assert.Equal("10", lpDoc.SelectSingleNode("//s:c[@r='C3']/@s", lpNs).Value);
+            Assert.Equal("str", lpDoc.SelectSingleNode("//s:c[@r='B2']/@t", lpNs).Value);
         }
     }
 }
