@@ -26,6 +26,9 @@ namespace VoiceHandler
         [DllImport("libogg", CallingConvention = CallingConvention.Cdecl)]
         public static extern int ogg_page_eos(ref ogg_page og);
 
+        [DllImport("libogg", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int ogg_stream_clear(ref ogg_stream_state os);
+
         // libvorbis
         [DllImport("libvorbis", CallingConvention = CallingConvention.Cdecl)]
         public static extern void vorbis_info_init(ref vorbis_info vi);
@@ -62,6 +65,18 @@ namespace VoiceHandler
 
         [DllImport("libvorbis", CallingConvention = CallingConvention.Cdecl)]
         public static extern int vorbis_bitrate_flushpacket(ref vorbis_dsp_state vd, ref ogg_packet op);
+
+        [DllImport("libvorbis", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int vorbis_block_clear(ref vorbis_block vb);
+
+        [DllImport("libvorbis", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void vorbis_dsp_clear(ref vorbis_dsp_state v);
+
+        [DllImport("libvorbis", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void vorbis_comment_clear(ref vorbis_comment vc);
+
+        [DllImport("libvorbis", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void vorbis_info_clear(ref vorbis_info vi);
 
         // libvorbisenc
         [DllImport("libvorbisenc", CallingConvention = CallingConvention.Cdecl)]

@@ -186,13 +186,14 @@ namespace Voicehandler
                     else
                         lsFilenameOrig += l2;
 
-                    // Write speech as a WAV to memory stream
+                    // Write speech to the memory stream as raw PCM in the format EncodeToOgg reads:
+                    // 22050 Hz, 16-bit, mono
                     System.Speech.AudioFormat.SpeechAudioFormatInfo info = new System.Speech.AudioFormat.SpeechAudioFormatInfo(
                         System.Speech.AudioFormat.EncodingFormat.Pcm,
-                        44100,
+                        22050,
                         16,
                         1,
-                        16000,
+                        44100,
                         2,
                         null);
 
@@ -209,11 +210,14 @@ namespace Voicehandler
                         }
                     }
 
-                    lSpeaker.SetOutputToWaveStream(lStream);
+                    lSpeaker.SetOutputToAudioStream(lStream, info);
                     lSpeaker.Speak(lSound.GetLine());
 
-                    // Encode WAV into an OGG Vorbis
+                    // Encode PCM into an OGG Vorbis. The timer waits meanwhile, because an error box
+                    // there runs the dispatcher and would start the next tick on this same sound.
+                    (sender as DispatcherTimer).Stop();
                     EncodeToOgg(lStream, System.IO.Path.Combine(msOutputFolder, lsFilenameOrig + ".ogg"));
+                    (sender as DispatcherTimer).Start();
 
                     // Reset
                     lSpeaker.SetOutputToNull();
@@ -269,8 +273,8 @@ namespace Voicehandler
 
             const int BUFSIZE = 1024;
 
-            // Setup
-            apStream.Position = 44;
+            // Setup: the stream holds raw 16-bit mono PCM from its start, with no header
+            apStream.Position = 0;
             int llDataSize = (int)(apStream.Length - apStream.Position);
 
             NativeMethods.vorbis_info_init(ref lInfo);
@@ -279,7 +283,11 @@ namespace Voicehandler
 
             // Setup failure returns before any file is opened, so no output file is written for
             // this take.
-            if (llSetUp != 0) return;
+            if (llSetUp != 0)
+            {
+                NativeMethods.vorbis_info_clear(ref lInfo);
+                return;
+            }
 
             NativeMethods.vorbis_analysis_init(ref lDSP, ref lInfo);
             NativeMethods.vorbis_block_init(ref lDSP, ref lBlock);
@@ -401,6 +409,13 @@ namespace Voicehandler
             {
                 MessageBox.Show("Error: " + e.Message + "\n\n" + e.Source, "Error");
             }
+
+            // The native states are released once the file is written or has failed.
+            NativeMethods.ogg_stream_clear(ref lStreamState);
+            NativeMethods.vorbis_block_clear(ref lBlock);
+            NativeMethods.vorbis_dsp_clear(ref lDSP);
+            NativeMethods.vorbis_comment_clear(ref lComment);
+            NativeMethods.vorbis_info_clear(ref lInfo);
         }
         #endregion
 
