@@ -146,11 +146,14 @@ namespace Voicehandler {
 
 			EventControl lEventControl = null;
 			
-			// OldFocus is what had keyboard focus before the add button took it. An entry
-			// containing that element becomes the copy source. Otherwise the last EventControl in
-			// Children order is used.
+			// OldFocus is what had keyboard focus before the add button took it. An entry of this
+			// collection containing that element becomes the copy source. Otherwise the last
+			// EventControl in Children order is used.
 			if ( OldFocus is FrameworkElement )
 				lEventControl = App.GetFirstParentOfType( OldFocus as FrameworkElement, typeof( EventControl ) ) as EventControl;
+			// An entry removed since, or one of another collection, has no row here.
+			if ( lEventControl != null && lEventControl.Parent != mMainGrid )
+				lEventControl = null;
 			
 			if ( lEventControl == null )
 				foreach ( UIElement lElement in mMainGrid.Children ) 

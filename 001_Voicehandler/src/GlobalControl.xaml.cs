@@ -686,6 +686,7 @@ namespace Voicehandler
 					lvVoices.Add(loVoice.VoiceInfo.Name);
 				}
 			}
+			lo.Dispose();
 
 			string lsSelected;
 			if(mCbVoice.SelectedItem is ComboBoxItem)

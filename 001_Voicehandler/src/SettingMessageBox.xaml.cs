@@ -298,6 +298,7 @@ namespace Voicehandler
 					oVoiceList.Add(oVoice.VoiceInfo.Name);
 				}
 			}
+			oSynth.Dispose();
 
 			string sSelection;
 			if (mCbVoice.SelectedItem is ComboBoxItem)

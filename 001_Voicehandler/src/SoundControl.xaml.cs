@@ -168,7 +168,7 @@ namespace Voicehandler
             // Add time stamp
             if (HasChanged() || msTimestamp == null)
             {
-                msTimestamp = DateTime.Now.ToString("yyyy-MM-dd hh:mm");
+                msTimestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
             }
 
             lcAtt.Append(CreateAttribute(apDoc, "Timestamp", msTimestamp));

@@ -187,9 +187,10 @@ namespace Voicehandler {
 		/// Keeps grid rows contiguous: every child below the removed row moves up one, and a
 		/// SubjectControl's Row is updated with it so UnsortSubjects still sees the right order.
 		/// Stripes are recomputed from the new row, and the last RowDefinition is dropped because
-		/// there is now one subject fewer.
+		/// there is now one subject fewer. As in AddSubject, the name sort is undone meanwhile.
 		/// </summary>
 		public void Remove(SubjectControl apRemove) {
+			if (mCBSort.IsChecked == true) UnsortSubjects();
 			int lCurrentRow = Grid.GetRow(apRemove);
 			foreach (UIElement eChild in mVoiceGrid.Children) {
 				int	lRow	=	Grid.GetRow(eChild);
@@ -206,6 +207,7 @@ namespace Voicehandler {
 			}
 			mVoiceGrid.Children.Remove(apRemove);
 			mVoiceGrid.RowDefinitions.RemoveAt(mVoiceGrid.RowDefinitions.Count - 1);
+			if (mCBSort.IsChecked == true) SortSubjects();
 		}
 
 		private void mBtnAdd_Click(object sender, RoutedEventArgs e) {
@@ -262,6 +264,8 @@ namespace Voicehandler {
 			// Copies from the subject that held focus just before the Add button. Without one, it
 			// uses the last subject in Children.
 			if (OldFocus is	FrameworkElement) spCopy	=	App.GetFirstParentOfType(OldFocus as FrameworkElement, typeof(SubjectControl)) as SubjectControl;
+			// A subject removed since has no row here.
+			if (spCopy != null && spCopy.Parent != mVoiceGrid) spCopy = null;
 
 			if (spCopy == null) {
 				foreach (UIElement eChild in mVoiceGrid.Children) {

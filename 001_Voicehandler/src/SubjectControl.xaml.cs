@@ -327,6 +327,7 @@ namespace Voicehandler
 					lpPrompt.EndVoice();
 			}
 			SpeechSynthesizer lpSynth = new SpeechSynthesizer();
+			lpSynth.SpeakCompleted += (s, a) => lpSynth.Dispose();
 			lpSynth.SpeakAsync(lpPrompt);
 		}
 

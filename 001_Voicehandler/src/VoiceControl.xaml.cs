@@ -461,8 +461,8 @@ namespace Voicehandler
 			else
 			{
 				// Every element below the removed take moves up one row. The take margins are
-				// rebuilt so the take ending up in the top row gets the 2-pixel top margin that
-				// soundControl1 has in the XAML.
+				// rebuilt so the take ending up in the top row, row 0, gets the 2-pixel top margin
+				// that soundControl1 has in the XAML.
 				int lnRemoveRow = Grid.GetRow(apControl);
 				foreach (UIElement element in mMainGrid.Children)
 				{
@@ -473,7 +473,7 @@ namespace Voicehandler
 					}
 					if (element is SoundControl)
 					{
-						(element as SoundControl).Margin = new Thickness(157, lnThisRow == 1 ? 2 : 0, 0, 1);
+						(element as SoundControl).Margin = new Thickness(157, Grid.GetRow(element) == 0 ? 2 : 0, 0, 1);
 					}
 				}
 				mMainGrid.Children.Remove(apControl);
@@ -505,7 +505,8 @@ namespace Voicehandler
 		/// <summary>
 		/// SelectVoice throws when the named voice is not installed; the exception is swallowed and
 		/// the default system voice speaks instead. The lines of all takes are joined with no
-		/// separator and spoken asynchronously, so the click returns at once.
+		/// separator and spoken asynchronously, so the click returns at once; the synthesizer is
+		/// disposed when it has finished.
 		/// </summary>
 		private void mBtnTextToSpeech_Click(object sender, RoutedEventArgs e)
 		{
@@ -525,6 +526,7 @@ namespace Voicehandler
 			foreach (UIElement element in mMainGrid.Children)
 				if (element is SoundControl)
 					lsText += (element as SoundControl).GetLine();
+			lpSynth.SpeakCompleted += (s, a) => lpSynth.Dispose();
 			lpSynth.SpeakAsync(lsText);
 		}
 
