@@ -100,7 +100,7 @@ namespace Voicehandler
                             {
                                 foreach (XmlNode subnode in node.ChildNodes)
                                 {
-                                    if (subnode.Attributes["Name"] != null) 
+                                    if (subnode is XmlElement && subnode.Attributes["Name"] != null) 
                                     {
                                         ApplicationSettings.OutputTypes.Add(subnode.Attributes["Name"].Value);
                                     }
@@ -110,7 +110,7 @@ namespace Voicehandler
                             {
                                 foreach (XmlNode subnode in node.ChildNodes)
                                 {
-                                    if (subnode.Attributes["Name"] != null)
+                                    if (subnode is XmlElement && subnode.Attributes["Name"] != null)
                                     {
                                         string name = subnode.Attributes["Name"].Value;
                                         string desc = subnode.Attributes["Description"] != null ? subnode.Attributes["Description"].Value : "";
@@ -118,7 +118,7 @@ namespace Voicehandler
 
 										foreach (XmlNode subnode2 in subnode.ChildNodes)
 										{
-											if (subnode2.Attributes["Name"] != null)
+											if (subnode2 is XmlElement && subnode2.Attributes["Name"] != null)
 											{
 												trigger.mvCriteria.Add(subnode2.Attributes["Name"].Value);
 											}
@@ -130,7 +130,7 @@ namespace Voicehandler
                             {
                                 foreach (XmlNode subnode in node.ChildNodes)
                                 {
-                                    if (subnode.Attributes["Name"] != null)
+                                    if (subnode is XmlElement && subnode.Attributes["Name"] != null)
                                     {
                                         string name = subnode.Attributes["Name"].Value;
                                         string anim = subnode.Attributes["Animation"] != null ? subnode.Attributes["Animation"].Value : "";
@@ -181,6 +181,7 @@ namespace Voicehandler
             GlobalData.ClearGlobalData();
             LoadDatabaseSettings();
             if(!string.IsNullOrWhiteSpace(ApplicationSettings.GlobalVoiceFile)) LoadVoice(ApplicationSettings.GlobalVoiceFile, true);
+            if(!string.IsNullOrWhiteSpace(ApplicationSettings.GlobalEventFile)) LoadEvent(ApplicationSettings.GlobalEventFile, true);
 
             HideTabs();
             mSubjectCollection.UpdateComboBoxes(true);
@@ -194,8 +195,9 @@ namespace Voicehandler
             // file name, so only that file raises events.
             FileSystemWatcher watcher = new FileSystemWatcher(lsPath + Path.GetDirectoryName(asFile), Path.GetFileName(asFile));
 
-            // Watch for changes in size and in LastAccess, LastWrite and CreationTime times.
-            watcher.NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.Size;
+            // Watch for changes in size and in LastWrite and CreationTime times. LastAccess is left
+            // out, because the editor's own reads (HasChanges) change it.
+            watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.Size;
 
             // Add event handlers.
             watcher.Changed += new FileSystemEventHandler(OnFileChanged);
@@ -319,7 +321,7 @@ namespace Voicehandler
                 {
                     // A named document is compared by serializing the current state without
                     // writing and checking it against the file's text. If reading the file fails
-                    // for any reason, it is treated as unchanged.
+                    // for any reason, such as a deleted or locked file, it is treated as changed.
                     string lsData = SaveVoice(false);
                     try
                     {
@@ -327,7 +329,7 @@ namespace Voicehandler
                         string ls = lpFile.ReadToEnd(); lpFile.Close();
                         if (ls != lsData) lbFile = true;
                     }
-                    catch { } // Catch file not found and others
+                    catch { lbFile = true; } // Catch file not found and others
                 }
                 if (!lbFile) return false;
             }
