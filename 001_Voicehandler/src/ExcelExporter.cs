@@ -13,7 +13,6 @@ namespace Voicehandler
     /// </summary>
     class ExcelExporter
     {
-        const string SpreadsheetNamespace = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
         const string RelationshipNamespace = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
 
         /// <summary>
@@ -146,7 +145,7 @@ namespace Voicehandler
             string lsSheet = lpSheet.Export(new List<float>(mvColumnWidths)).OuterXml;
 
             StringBuilder lpStyles = new StringBuilder();
-            lpStyles.Append("<styleSheet xmlns=\"" + SpreadsheetNamespace + "\">");
+            lpStyles.Append("<styleSheet xmlns=\"" + ExcelSheet.SpreadsheetNamespace + "\">");
             lpStyles.Append("<fonts count=\"1\"><font><sz val=\"11\"/><name val=\"Calibri\"/></font></fonts>");
             lpStyles.Append("<fills count=\"3\"><fill><patternFill patternType=\"none\"/></fill><fill><patternFill patternType=\"gray125\"/></fill>");
             lpStyles.Append("<fill><patternFill patternType=\"solid\"><fgColor rgb=\"FFE6E6E6\"/></patternFill></fill></fills>");
@@ -175,7 +174,7 @@ namespace Voicehandler
                     "<Relationship Id=\"rId1\" Type=\"" + RelationshipNamespace + "/officeDocument\" Target=\"xl/workbook.xml\"/>" +
                     "</Relationships>");
                 WriteEntry(lpZip, "xl/workbook.xml",
-                    "<workbook xmlns=\"" + SpreadsheetNamespace + "\" xmlns:r=\"" + RelationshipNamespace + "\">" +
+                    "<workbook xmlns=\"" + ExcelSheet.SpreadsheetNamespace + "\" xmlns:r=\"" + RelationshipNamespace + "\">" +
                     "<sheets><sheet name=\"Lines\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
                 WriteEntry(lpZip, "xl/_rels/workbook.xml.rels",
                     "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +

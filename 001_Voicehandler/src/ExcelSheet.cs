@@ -14,6 +14,7 @@ namespace Voicehandler
     /// </summary>
     class ExcelSheet
     {
+        public const string SpreadsheetNamespace = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
         /// <summary>
         /// Highest row and column ever set; both start at 1 so an empty sheet still has a dimension
         /// of A1:A1.
@@ -71,34 +72,33 @@ namespace Voicehandler
                 return pDoc;
             }
             // Every element is in the SpreadsheetML namespace, which the root declares.
-            string sNamespace = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
-            XmlElement pElement = pDoc.CreateElement("worksheet", sNamespace);
+            XmlElement pElement = pDoc.CreateElement("worksheet", SpreadsheetNamespace);
             pDoc.AppendChild(pElement);
-            pElement.Attributes.Append(CreateAttribute(pDoc, "xmlns", sNamespace));
+            pElement.Attributes.Append(CreateAttribute(pDoc, "xmlns", SpreadsheetNamespace));
             // Index 0 is a placeholder so that column n maps to letter n, e.g. column 3 gives "C".
             // Columns beyond 22 would run past the end of this string.
             string sCharacters = "0ABCDEFGHIJKLMNOPQRSTUV";
-            XmlElement pDimension = pDoc.CreateElement("dimension", sNamespace);
+            XmlElement pDimension = pDoc.CreateElement("dimension", SpreadsheetNamespace);
             pElement.AppendChild(pDimension);
             // For example, 7 columns and 40 rows give "A1:G40".
             pDimension.Attributes.Append(CreateAttribute(pDoc, "ref", "A1:"+sCharacters[mlColumns] + mlRows));
-            XmlElement pSheetViews = pDoc.CreateElement("sheetViews", sNamespace);
+            XmlElement pSheetViews = pDoc.CreateElement("sheetViews", SpreadsheetNamespace);
             pElement.AppendChild(pSheetViews);
-            XmlElement pSheetView = pDoc.CreateElement("sheetView", sNamespace);
+            XmlElement pSheetView = pDoc.CreateElement("sheetView", SpreadsheetNamespace);
             pSheetViews.AppendChild(pSheetView);
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "showGridLines", "0"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "tabSelected", "1"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "workbookViewId", "1"));
-            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPr", sNamespace);
+            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPr", SpreadsheetNamespace);
             pElement.AppendChild(pSheetFormatPtr);
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultColWidth", "10"));
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultRowHeight", "20"));
             pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc,"customHeight","1"));
-            XmlElement pColumns = pDoc.CreateElement("cols", sNamespace);
+            XmlElement pColumns = pDoc.CreateElement("cols", SpreadsheetNamespace);
             pElement.AppendChild(pColumns);
             for(int i = 0;i < avColumnWidth.Count; i++)
             {
-                XmlElement pCol = pDoc.CreateElement("col", sNamespace);
+                XmlElement pCol = pDoc.CreateElement("col", SpreadsheetNamespace);
                 pColumns.AppendChild(pCol);
                 pCol.Attributes.Append(CreateAttribute(pDoc, "min", (i + 1).ToString()));
                 pCol.Attributes.Append(CreateAttribute(pDoc, "max", (i + 1).ToString()));
@@ -127,7 +127,7 @@ namespace Voicehandler
                 }
                 return aFirstPair.Key.Key.CompareTo(aNextPair.Key.Key);
             });
-            XmlElement pSheetData = pDoc.CreateElement("sheetData", sNamespace);
+            XmlElement pSheetData = pDoc.CreateElement("sheetData", SpreadsheetNamespace);
             pElement.AppendChild(pSheetData);
             int lNext = 0;
             int lEnd = 0;
@@ -143,14 +143,14 @@ namespace Voicehandler
                     continue;
                 }
                 int iRow = pCells[lNext].Key.Key;
-                XmlElement pNextRow = pDoc.CreateElement("row", sNamespace);
+                XmlElement pNextRow = pDoc.CreateElement("row", SpreadsheetNamespace);
                 pSheetData.AppendChild(pNextRow);
                 pNextRow.Attributes.Append(CreateAttribute(pDoc, "r", iRow.ToString()));
                 for (int i = lNext; i < lEnd; i++)
                 {
                     int lnColumn = pCells[i].Key.Value;
 
-                    XmlElement pCell = pDoc.CreateElement("c", sNamespace);
+                    XmlElement pCell = pDoc.CreateElement("c", SpreadsheetNamespace);
                     pNextRow.AppendChild(pCell);
                     pCell.Attributes.Append(CreateAttribute(pDoc, "r", sCharacters[lnColumn]+iRow.ToString()));
                     float lfNextValue;
@@ -158,14 +158,14 @@ namespace Voicehandler
                     // inline string with t="str".
                     if(float.TryParse(pCells[i].Value, out lfNextValue))
                     {
-                        XmlElement pValue = pDoc.CreateElement("v", sNamespace);
+                        XmlElement pValue = pDoc.CreateElement("v", SpreadsheetNamespace);
                         pCell.AppendChild(pValue);
                         pValue.InnerText = pCells[i].Value;
                     }
                     else
                     {
                         pCell.Attributes.Append(CreateAttribute(pDoc, "t", "str"));
-                        XmlElement pValue = pDoc.CreateElement("v", sNamespace);
+                        XmlElement pValue = pDoc.CreateElement("v", SpreadsheetNamespace);
                         pCell.AppendChild(pValue);
                         pValue.InnerText = pCells[i].Value;
                     }
@@ -261,7 +261,7 @@ namespace Voicehandler
                 // Continues from the first cell not taken by this run.
                 lNext = lEnd;
             } while (lNext < pCells.Count);
-            XmlElement pMargins = pDoc.CreateElement("pageMargins", sNamespace);
+            XmlElement pMargins = pDoc.CreateElement("pageMargins", SpreadsheetNamespace);
             pElement.AppendChild(pMargins);
             pMargins.Attributes.Append(CreateAttribute(pDoc, "footer", "0.3"));
             pMargins.Attributes.Append(CreateAttribute(pDoc, "header", "0.3"));
