@@ -56,10 +56,10 @@ namespace Voicehandler
     /// </summary>
     public struct ov_callbacks
     {
-        public _read_func AnonymousMember1; 
-        public _seek_func AnonymousMember2; 
-        public _close_func AnonymousMember3; 
-        public _tell_func AnonymousMember4; 
+        public _read_func read_func; 
+        public _seek_func seek_func; 
+        public _close_func close_func; 
+        public _tell_func tell_func; 
     }
 
     #region callbacks
@@ -282,9 +282,9 @@ namespace Voicehandler
     }
 
     /// <summary>
-    /// The signature is taken as it stands; pcm is passed by reference as a native pointer.
+    /// The filter callback that ov_read_filter takes; pcm is passed by reference as a native pointer.
     /// </summary>
-    public delegate void Anonymous_84c13e06_455d_4e54_b13e_5306b4d9db9b(ref IntPtr pcm, int channels, int samples, IntPtr filter_param);
+    public delegate void _filter_func(ref IntPtr pcm, int channels, int samples, IntPtr filter_param);
 
     public delegate void MethodInvoker();
 }
