@@ -62,7 +62,7 @@ namespace SoundEditor
             }
         }
 
-        private static void ReciveSound(string s)
+        private static void ReceiveSound(string s)
         {
             if (string.IsNullOrWhiteSpace(s))
                 return;
@@ -95,7 +95,7 @@ namespace SoundEditor
                     using (var namedPipe = new NamedPipeServerStream("SoundEntityHelperPipe", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
                     {
                         mbConnected = false;
-                        IAsyncResult connected = namedPipe.BeginWaitForConnection(ReadMessageAsync, null);
+                        IAsyncResult connected = namedPipe.BeginWaitForConnection(OnClientConnected, null);
                         // Busy-waits until the connect callback sets mbConnected or CloseChannel
                         // sets mbStopThread; this loop is the only place the stop flag is checked.
                         while (!mbConnected)
@@ -117,12 +117,12 @@ namespace SoundEditor
                         string s = "";
                         using (StreamReader sr = new StreamReader(namedPipe))
                         {
-                            // Each line received goes to ReciveSound, which drops blank lines and
+                            // Each line received goes to ReceiveSound, which drops blank lines and
                             // appends the rest as sounds. The loop ends when the client closes its
                             // end, and a new pipe instance is then created for the next launch.
                             while ((s = sr.ReadLine()) != null)
                             {
-                                ReciveSound(s);
+                                ReceiveSound(s);
                             }
                         }
                     }
@@ -134,7 +134,7 @@ namespace SoundEditor
             }
         }
         static volatile bool mbConnected = false;
-        public static void ReadMessageAsync(IAsyncResult result)
+        public static void OnClientConnected(IAsyncResult result)
         {
             if (null == result)
                 return;
