@@ -61,11 +61,11 @@ namespace Voicehandler {
 				RemoveEvent( lControl );
 		}
 
-		public void UpdateComboBoxes( bool apSyncData = false ) {
+		public void UpdateComboBoxes( bool abSyncData = false ) {
 				
 			foreach ( UIElement lElement in mMainGrid.Children )
 				if ( lElement is EventControl )
-					( lElement as EventControl ).UpdateComboBoxes( apSyncData );
+					( lElement as EventControl ).UpdateComboBoxes( abSyncData );
 		}
 
 		public int GetEventNum() {

@@ -15,7 +15,7 @@ namespace Voicehandler
         /// Left inset for the layout. SetSubjectMode sets it to 0, which shifts every control left
         /// by 12.
         /// </summary>
-        int lSide = 12;
+        int mlSide = 12;
         /// <summary>
         /// Remembers whether the user had the expander open, so the simple view can restore it
         /// after the two-column view forced it open.
@@ -53,12 +53,12 @@ namespace Voicehandler
         /// </summary>
         public void SetupAdvancedView()
         {
-            mOwner.Margin = new Thickness(lSide, 38, 0, 0);
-            mScene.Margin = new Thickness(lSide, 67, 0, 3);
-            mEventGrid.Margin = new Thickness(206 + lSide, 10, 0, 0);
-            mLblTrigger.Margin = new Thickness( lSide, 10, 0, 0 );
-            // With lSide 12 this gives 69, the same as the XAML. With lSide 0 it gives 57.
-            mTxtTrigger.Margin = new Thickness( lSide-12+69, 12, 0, 0 );
+            mOwner.Margin = new Thickness(mlSide, 38, 0, 0);
+            mScene.Margin = new Thickness(mlSide, 67, 0, 3);
+            mEventGrid.Margin = new Thickness(206 + mlSide, 10, 0, 0);
+            mLblTrigger.Margin = new Thickness( mlSide, 10, 0, 0 );
+            // With mlSide 12 this gives 69, the same as the XAML. With mlSide 0 it gives 57.
+            mTxtTrigger.Margin = new Thickness( mlSide-12+69, 12, 0, 0 );
             mTxtCriteria.Width = 371;
             mTxtResponse.Width = 287;
             mTxtAction.Width = 400;
@@ -78,16 +78,16 @@ namespace Voicehandler
 
         /// <summary>
         /// One-column layout: the fields widen by 132 and the delete button and output box move
-        /// right by the same amount. With lSide 12 the owner starts at 217 and the scene at 422,
+        /// right by the same amount. With mlSide 12 the owner starts at 217 and the scene at 422,
         /// matching the XAML.
         /// </summary>
         public void SetupSimpleView()
         {
-            mOwner.Margin = new Thickness(lSide + 205, 12, 0, 0);
-            mScene.Margin = new Thickness(lSide + 205+205, 12, 0, 0);
-            mEventGrid.Margin = new Thickness(lSide, 40, 0, 0);
-            mLblTrigger.Margin = new Thickness(lSide, 10, 0, 0);
-            mTxtTrigger.Margin = new Thickness( lSide - 12 + 69, 12, 0, 0);
+            mOwner.Margin = new Thickness(mlSide + 205, 12, 0, 0);
+            mScene.Margin = new Thickness(mlSide + 205+205, 12, 0, 0);
+            mEventGrid.Margin = new Thickness(mlSide, 40, 0, 0);
+            mLblTrigger.Margin = new Thickness(mlSide, 10, 0, 0);
+            mTxtTrigger.Margin = new Thickness( mlSide - 12 + 69, 12, 0, 0);
             int addition = 132;
             mTxtCriteria.Width = 371 + addition;
             mTxtResponse.Width = 287 + addition;
@@ -382,7 +382,7 @@ namespace Voicehandler
             mTxtResponse.Visibility = Visibility.Hidden;
             mLblResponse.Visibility = Visibility.Hidden;
             mCbOutput.Visibility = Visibility.Hidden;
-            lSide = 0;
+            mlSide = 0;
             UpdateView();
         }
 

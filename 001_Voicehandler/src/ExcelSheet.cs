@@ -89,11 +89,11 @@ namespace Voicehandler
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "showGridLines", "0"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "tabSelected", "1"));
             pSheetView.Attributes.Append(CreateAttribute(pDoc, "workbookViewId", "1"));
-            XmlElement pSheetFormatPtr = pDoc.CreateElement("sheetFormatPr", SpreadsheetNamespace);
-            pElement.AppendChild(pSheetFormatPtr);
-            pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultColWidth", "10"));
-            pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc, "defaultRowHeight", "20"));
-            pSheetFormatPtr.Attributes.Append(CreateAttribute(pDoc,"customHeight","1"));
+            XmlElement pSheetFormatPr = pDoc.CreateElement("sheetFormatPr", SpreadsheetNamespace);
+            pElement.AppendChild(pSheetFormatPr);
+            pSheetFormatPr.Attributes.Append(CreateAttribute(pDoc, "defaultColWidth", "10"));
+            pSheetFormatPr.Attributes.Append(CreateAttribute(pDoc, "defaultRowHeight", "20"));
+            pSheetFormatPr.Attributes.Append(CreateAttribute(pDoc,"customHeight","1"));
             XmlElement pColumns = pDoc.CreateElement("cols", SpreadsheetNamespace);
             pElement.AppendChild(pColumns);
             for(int i = 0;i < avColumnWidth.Count; i++)

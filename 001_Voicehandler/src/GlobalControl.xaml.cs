@@ -678,15 +678,15 @@ namespace Voicehandler
 			List<string> lvVoices = new List<string>();
 			lvVoices.Add("Default");
 			// Only enabled installed voices are listed, after a leading "Default" entry.
-			SpeechSynthesizer lo = new SpeechSynthesizer();
-			foreach(InstalledVoice loVoice in lo.GetInstalledVoices())
+			SpeechSynthesizer loSynth = new SpeechSynthesizer();
+			foreach(InstalledVoice loVoice in loSynth.GetInstalledVoices())
 			{
 				if(loVoice.Enabled)
 				{
 					lvVoices.Add(loVoice.VoiceInfo.Name);
 				}
 			}
-			lo.Dispose();
+			loSynth.Dispose();
 
 			string lsSelected;
 			if(mCbVoice.SelectedItem is ComboBoxItem)

@@ -683,9 +683,9 @@ namespace Voicehandler
         public static bool CheckDuplicateOwner(string asName)
         {
             if (string.IsNullOrWhiteSpace(asName)) return true;
-            foreach (Owner pChar in mvOwners)
+            foreach (Owner pOwner in mvOwners)
             {
-                if (pChar.msName == asName) return true;
+                if (pOwner.msName == asName) return true;
             }
             return false;
         }
@@ -693,9 +693,9 @@ namespace Voicehandler
         public static bool CheckDuplicateEventScene(string asName)
         {
             if (string.IsNullOrWhiteSpace(asName)) return true;
-            foreach (Scene pChar in mvEventScenes)
+            foreach (Scene pScene in mvEventScenes)
             {
-                if (pChar.msName == asName) return true;
+                if (pScene.msName == asName) return true;
             }
             return false;
         }
@@ -703,18 +703,18 @@ namespace Voicehandler
         public static bool CheckDuplicateVoiceScene(string asName)
         {
             if (string.IsNullOrWhiteSpace(asName)) return true;
-            foreach (Scene pChar in mvVoiceScenes)
+            foreach (Scene pScene in mvVoiceScenes)
             {
-                if (pChar.msName == asName) return true;
+                if (pScene.msName == asName) return true;
             }
             return false;
         }
         public static bool CheckDuplicateEffect(string asName)
         {
             if (string.IsNullOrWhiteSpace(asName)) return true;
-            foreach (Effect pChar in mvEffects)
+            foreach (Effect pEffect in mvEffects)
             {
-                if (pChar.msName == asName) return true;
+                if (pEffect.msName == asName) return true;
             }
             return false;
         }

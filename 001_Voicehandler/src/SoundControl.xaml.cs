@@ -440,7 +440,7 @@ namespace Voicehandler
                 if (lpGrid.Parent is SubjectControl)
                 {
                     SubjectControl lpSub = lpGrid.Parent as SubjectControl;
-                    string lSubject = lpSub.GetScene() == null ? "<null>" : lpSub.GetScene().msName;
+                    string lScene = lpSub.GetScene() == null ? "<null>" : lpSub.GetScene().msName;
                     string lTitle = lpSub.GetSubjectName();
 
                     string lsChar = lpVoice.GetCharacter() == null ? "<null>" : lpVoice.GetCharacter().msName;
@@ -454,7 +454,7 @@ namespace Voicehandler
                     // For example, scene "Intro", title "Door", voice in row 0, character "Bob"
                     // and this line in row 4 give "intro_door_001_bob_005". Rows are 1-based and
                     // padded to three digits.
-                    return (lSubject + "_" + lTitle + "_" + lsVoiceIndex + "_" + lsChar + "_" + lsIndex).ToLower();
+                    return (lScene + "_" + lTitle + "_" + lsVoiceIndex + "_" + lsChar + "_" + lsIndex).ToLower();
                 }
             }
 

@@ -10,9 +10,9 @@ namespace Voicehandler
             InitializeComponent();
         }
 
-        private void SetContent(string asContnt)
+        private void SetContent(string asContent)
         {
-            this.mText.Content = asContnt;
+            this.mText.Content = asContent;
         }
 
         /// <summary>

@@ -44,13 +44,13 @@ namespace Voicehandler {
 		}
 
 		public int GetSubjectNum() {
-			int lvResult = 0;
-			foreach (UIElement eRemove in mVoiceGrid.Children) {
-				if (eRemove is SubjectControl) {
-					++lvResult;
+			int lnResult = 0;
+			foreach (UIElement eChild in mVoiceGrid.Children) {
+				if (eChild is SubjectControl) {
+					++lnResult;
 				}
 			}
-			return lvResult;
+			return lnResult;
 		}
 
 		/// <summary>

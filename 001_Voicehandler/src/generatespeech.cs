@@ -140,18 +140,18 @@ namespace Voicehandler
                     // positions in the line directly. Unchanged sounds are skipped one per tick
                     // further down.
                     int llSoundCount = lCurrentLine.GetSoundNum(false);
-                    int l1 = mlLine + 1;
+                    int llLineNumber = mlLine + 1;
 
                     // Line and take numbers are padded to three digits, and numbers from 1000 up
                     // are not padded. For example, subject "Intro", line index 4, character
                     // "Guard" and sound index 11 give Intro_005_Guard_012.ogg. With no character
                     // the name becomes Intro_005__012.
-                    if (l1 < 10)
-                        lsFilename += "00" + l1;
-                    else if (l1 < 100)
-                        lsFilename += "0" + l1;
+                    if (llLineNumber < 10)
+                        lsFilename += "00" + llLineNumber;
+                    else if (llLineNumber < 100)
+                        lsFilename += "0" + llLineNumber;
                     else
-                        lsFilename += l1;
+                        lsFilename += llLineNumber;
 
                     // Done
                     if (mlSound >= llSoundCount)
@@ -178,13 +178,13 @@ namespace Voicehandler
                     }
 
                     string lsFilenameOrig = lsFilename + "_";
-                    int l2 = mlSound + 1;
-                    if (l2 < 10)
-                        lsFilenameOrig += "00" + l2;
-                    else if (l2 < 100)
-                        lsFilenameOrig += "0" + l2;
+                    int llSoundNumber = mlSound + 1;
+                    if (llSoundNumber < 10)
+                        lsFilenameOrig += "00" + llSoundNumber;
+                    else if (llSoundNumber < 100)
+                        lsFilenameOrig += "0" + llSoundNumber;
                     else
-                        lsFilenameOrig += l2;
+                        lsFilenameOrig += llSoundNumber;
 
                     // Write speech to the memory stream as raw PCM in the format EncodeToOgg reads:
                     // 22050 Hz, 16-bit, mono
