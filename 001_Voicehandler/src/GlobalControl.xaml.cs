@@ -737,7 +737,7 @@ namespace Voicehandler
 
 			if (result == true)
 			{
-				(mTxtStartEffect as TextBox).Text = System.IO.Path.GetFileName(ofd.FileName);
+				mTxtStartEffect.Text = System.IO.Path.GetFileName(ofd.FileName);
 			}
 		}
 
@@ -751,7 +751,7 @@ namespace Voicehandler
 
 			if (result == true)
 			{
-				(mTxtEndEffect as TextBox).Text = System.IO.Path.GetFileName(ofd.FileName);
+				mTxtEndEffect.Text = System.IO.Path.GetFileName(ofd.FileName);
 			}
 		}
 

@@ -1009,12 +1009,11 @@ namespace Voicehandler
                     List<string> vd = new List<string>();
                     foreach (string file in files)
                     {
-                        string s = file;
-                        string name = Path.GetFileNameWithoutExtension(s).ToLower();
+                        string name = Path.GetFileNameWithoutExtension(file).ToLower();
                         // Names are compared in lower case, as GetFileNames returns them.
                         if (!names.Contains(name))
                         {
-                            vd.Add(s);
+                            vd.Add(file);
                         }
                     }
                     // An extra confirmation is asked only when every .ogg file would be removed.

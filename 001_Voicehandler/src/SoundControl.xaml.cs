@@ -111,7 +111,7 @@ namespace Voicehandler
             string[] lsCorrections = new []{ "\"", "\"", "\"", "'", "...", "└","-","-","-","-","-","-","-","-", "—" };
             for (int i = 0; i < lsFaultyChains.Length; ++i)
             {         
-                lsText = lsText.Replace((lsFaultyChains[i]), (lsCorrections[i]));
+                lsText = lsText.Replace(lsFaultyChains[i], lsCorrections[i]);
             }
             lcAtt.Append(CreateAttribute(apDoc, "Text", lsText));
             

@@ -404,14 +404,14 @@ namespace Voicehandler {
 			if (mCbSortScene.SelectedItem != null && (mCbSortScene.SelectedItem as ComboBoxItem).Content is Scene) spSortScene = (mCbSortScene.SelectedItem as ComboBoxItem).Content;
 			mCbSortScene.Items.Clear();
 			ComboBoxItem lpItem = new ComboBoxItem();
-			(lpItem).Content = "All Scenes";
-			(lpItem).IsSelected = (spSortScene == null);
+			lpItem.Content = "All Scenes";
+			lpItem.IsSelected = (spSortScene == null);
 			mCbSortScene.Items.Add(lpItem);
 			for (int X = 0; X < lpScene.Count; ++X) {
 				if (lpScene[X] != null) {
 					lpItem = new ComboBoxItem();
-					(lpItem).Content = lpScene[X];
-					(lpItem).IsSelected = (spSortScene == (lpItem).Content);
+					lpItem.Content = lpScene[X];
+					lpItem.IsSelected = (spSortScene == lpItem.Content);
 					mCbSortScene.Items.Add(lpItem);
 				}
 			}
@@ -420,14 +420,14 @@ namespace Voicehandler {
 			if (mCbSortCharacter.SelectedItem != null && (mCbSortCharacter.SelectedItem as ComboBoxItem).Content is Character) spSortCharacter = (mCbSortCharacter.SelectedItem as ComboBoxItem).Content;
 			mCbSortCharacter.Items.Clear();
 			lpItem = new ComboBoxItem();
-			(lpItem).Content = "All Characters";
-			(lpItem).IsSelected = (spSortCharacter == null);
+			lpItem.Content = "All Characters";
+			lpItem.IsSelected = (spSortCharacter == null);
 			mCbSortCharacter.Items.Add(lpItem);
 			for (int X = 0; X < lpCharacter.Count; ++X) {
 				if (lpCharacter[X] != null) {
 					lpItem = new ComboBoxItem();
-					(lpItem).Content = lpCharacter[X];
-					(lpItem).IsSelected = (spSortCharacter == (lpItem).Content);
+					lpItem.Content = lpCharacter[X];
+					lpItem.IsSelected = (spSortCharacter == lpItem.Content);
 					mCbSortCharacter.Items.Add(lpItem);
 				}
 			}
@@ -440,14 +440,14 @@ namespace Voicehandler {
 			// selected and does not reset again.
 			if (bResetStrip || (spSortSubject != null && spSortSubject != "All Subjects" && !lpSubject.Contains(spSortSubject))) bResetStrip = true;
 			lpItem = new ComboBoxItem();
-			(lpItem).Content = "All Subjects";
-			(lpItem).IsSelected = (spSortSubject == null || spSortSubject == "All Subjects" || !lpSubject.Contains(spSortSubject));
+			lpItem.Content = "All Subjects";
+			lpItem.IsSelected = (spSortSubject == null || spSortSubject == "All Subjects" || !lpSubject.Contains(spSortSubject));
 			mCbSortSubject.Items.Add(lpItem);
 			for (int X = 0; X < lpSubject.Count; ++X) {
 				if (lpSubject[X] != null) {
 					lpItem = new ComboBoxItem();
-					(lpItem).Content = lpSubject[X];
-					(lpItem).IsSelected = (spSortSubject == lpSubject[X]);
+					lpItem.Content = lpSubject[X];
+					lpItem.IsSelected = (spSortSubject == lpSubject[X]);
 					mCbSortSubject.Items.Add(lpItem);
 				}
 			}
