@@ -221,7 +221,7 @@ namespace Voicehandler
                 // Tick division gives milliseconds (10,000 ticks per ms), so an event within 100
                 // ms of the last handled one or of our own save is dropped. Saving sets this stamp
                 // first so the editor's own write does not prompt a reload.
-                if ((mlGlobalFileDelay + 100) > DateTime.Now.Ticks / 10000) return; // Prevent more than ten saves per second
+                if ((mlGlobalFileDelay + 100) > DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) return; // Prevent more than ten saves per second
 
                 if (MessageBox.Show("The global .event/.voice file has been modifed outside the editor.\nDo you want to reload it?", "Database Handler", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
@@ -235,14 +235,14 @@ namespace Voicehandler
                         mSubjectCollection.UpdateComboBoxes(true);
                     }));
                 }
-                mlGlobalFileDelay = DateTime.Now.Ticks / 10000;
+                mlGlobalFileDelay = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             }
             else
             {
                 // Same 100 ms window as the global branch, but with its own stamp so local and
                 // global events do not suppress each other. SaveVoice stamps this just before
                 // writing the local file.
-                if ((mlLocalFileDelay + 100) > DateTime.Now.Ticks / 10000) return; // Prevent more than ten saves per second
+                if ((mlLocalFileDelay + 100) > DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) return; // Prevent more than ten saves per second
 
                 Uri fullpath = new Uri(e.FullPath);
                 string path = Path.GetDirectoryName(Uri.UnescapeDataString(fullpath.ToString()));
@@ -261,7 +261,7 @@ namespace Voicehandler
                         mpLocalVoiceFileWatcher = TrackFileChanges(ApplicationSettings.FileName + ".voice");
                     }));
                 }
-                mlLocalFileDelay = DateTime.Now.Ticks / 10000;
+                mlLocalFileDelay = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             }
         }
 
@@ -595,7 +595,7 @@ namespace Voicehandler
                 // Stamp before writing so any change event raised by this write falls inside the
                 // 100 ms window in OnFileChanged. The old watcher is then dropped and a new one is
                 // made after the write, so the write itself is not reported as an outside edit.
-                mlLocalFileDelay = DateTime.Now.Ticks / 10000;
+                mlLocalFileDelay = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 if (mpLocalVoiceFileWatcher != null)
                 {
                     mpLocalVoiceFileWatcher.EnableRaisingEvents = false;
